@@ -33,15 +33,14 @@ namespace NorraTix
         public void addControl(string name, string location)
         {
             targetTab.Activate();
-            // Items are added from the full path of the assembly; the dummy solution from Init is
-            // then closed without saving.
+            // Items are added from the full path of the assembly.
             targetTab.ToolBoxItems.Add(name, Path.GetFullPath(location), vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
-
-            ((EnvDTE._Solution)dte.Solution).Close(false);
         }
 
         public void cleanUp()
         {
+            // Once all components are done, the dummy solution from Init is closed without saving.
+            ((EnvDTE._Solution)dte.Solution).Close(false);
         }
 
         public void clearTab()
@@ -85,8 +84,8 @@ namespace NorraTix
             // Item(1) throws if the tab has no items; callers catch and log that.
             targetTab.ToolBoxItems.Item(1).Select();
 
-            // EnvDTE collections are 1-based; after a Delete the next item shifts into index i and
-            // is not checked on this pass.
+            // EnvDTE collections are 1-based; after a Delete the next item shifts into index i, so
+            // i steps back to check it too.
             for (int i = 1; i <= targetTab.ToolBoxItems.Count; i++)
             {
                 ToolBoxItem item = targetTab.ToolBoxItems.Item(i);
@@ -95,6 +94,7 @@ namespace NorraTix
                 {
                     item.Select();
                     item.Delete();
+                    i--;
                 }
             }
         }
