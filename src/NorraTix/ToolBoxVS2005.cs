@@ -40,7 +40,7 @@ namespace NorraTix
         public void cleanUp()
         {
             // Once all components are done, the dummy solution from Init is closed without saving.
-            ((EnvDTE._Solution)dte.Solution).Close(false);
+            dte.Solution.Close(false);
         }
 
         public void clearTab()
@@ -105,9 +105,7 @@ namespace NorraTix
 
             for (int i = 0; i < controlNames.Length; i++)
             {
-                string controlName = (string)controlNames[i];
-
-                purgeControl(controlName);
+                purgeControl(controlNames[i]);
             }
 
         }

@@ -101,7 +101,7 @@ namespace NorraTix
                     // is found or created only once.
                     if (toolboxs.ContainsKey(product.TabName))
                     {
-                        toolBox = (ToolBoxVS2005)toolboxs[product.TabName];
+                        toolBox = toolboxs[product.TabName];
                     }
                     else
                     {
@@ -207,7 +207,7 @@ namespace NorraTix
             // project.
             string temp = Path.GetFileNameWithoutExtension(Path.GetTempFileName());
             string fullName = String.Format("{0}{1}", Path.GetTempPath(), temp);
-            var sln = ((EnvDTE._DTE)dteObject).Solution as Solution2;
+            var sln = dteObject.Solution as Solution2;
 
             string templatePath;
             try
@@ -343,7 +343,7 @@ namespace NorraTix
 
                     if (toolboxs.ContainsKey(product.TabName))
                     {
-                        toolBox = (ToolBoxVS2005)toolboxs[product.TabName];
+                        toolBox = toolboxs[product.TabName];
                     }
                     else
                     {
@@ -430,7 +430,7 @@ namespace NorraTix
             {
                 // Any active instance other than the one this installer created counts as a
                 // running environment; GetActiveObject throws when none is running.
-                if (Marshal.GetActiveObject(progId) != (object)this.Dte)
+                if (Marshal.GetActiveObject(progId) != this.Dte)
                     retVal = true;
             }
             catch (Exception) { }
