@@ -324,9 +324,9 @@ namespace NorraTix
                                  int dwTickCount,
                                  int dwPendingType)
         {
-            // Returning 2 keeps waiting without dispatching pending messages during an outgoing
-            // call.
-            return 2; //PENDINGMSG_WAITNOPROCESS
+            // Returning 2 keeps waiting and leaves pending messages to the default processing
+            // during an outgoing call.
+            return 2; //PENDINGMSG_WAITDEFPROCESS
         }
 
         void RemoveFromToolBox()
